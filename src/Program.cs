@@ -87,7 +87,7 @@ namespace TalleTro.Launcher
         }
 
         // Pega o perfil pedido, senão o primeiro livre. Null = todos em uso.
-        private static Mutex TakeProfile(int wanted, bool waitOld)
+        internal static Mutex TakeProfile(int wanted, bool waitOld)
         {
             // A requested profile is honoured only together with --aguardar.
             if (wanted >= 1 && wanted <= 10 && waitOld)
