@@ -242,7 +242,7 @@ namespace TalleTro.Launcher
             {
                 // The screen x is in the low 16 bits and y in the high bits. The short cast keeps
                 // x negative on monitors left of the primary.
-                Point p = PointToClient(new Point((short)(m.LParam.ToInt32() & 0xFFFF), m.LParam.ToInt32() >> 16));
+                Point p = PointToClient(new Point((short)((int)m.LParam.ToInt64() & 0xFFFF), (int)m.LParam.ToInt64() >> 16));
                 bool left = p.X <= Grip, right = p.X >= ClientSize.Width - Grip;
                 bool top = p.Y <= Grip, bottom = p.Y >= ClientSize.Height - Grip;
                 // The HT codes are returned corners first, so a corner point is never taken as a
