@@ -63,11 +63,10 @@ namespace TalleTro.Launcher
                 // Only profile 1 runs the cleanup, so parallel windows do not race on it.
                 if (AppConfig.Profile == 1) Updater.CleanupPrevious();
 
-                string cefDir = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "cef");
                 // Checked before Run, so missing browser files give a message instead of a load
                 // failure.
-                bool depsOk = File.Exists(Path.Combine(cefDir, "libcef.dll"))
-                           && File.Exists(Path.Combine(cefDir, "CefSharp.Core.Runtime.dll"));
+                bool depsOk = File.Exists(Path.Combine(CefDir, "libcef.dll"))
+                           && File.Exists(Path.Combine(CefDir, "CefSharp.Core.Runtime.dll"));
                 if (!depsOk)
                 {
                     MessageBox.Show("Os arquivos do jogo estão desatualizados ou incompletos.\n\n" +
