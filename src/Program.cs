@@ -52,7 +52,7 @@ namespace TalleTro.Launcher
             if (single == null)
             {
                 // Reached only when all 10 profile mutexes are held.
-                MessageBox.Show("Já existem " + 10 + " janelas do TalleTro abertas.",
+                MessageBox.Show("Já existem 10 janelas do TalleTro abertas.",
                     "TalleTro", MessageBoxButtons.OK, MessageBoxIcon.Information);
                 return;
             }
