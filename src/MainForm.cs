@@ -69,7 +69,6 @@ namespace TalleTro.Launcher
 
             // right counts pixels taken from the bar's right edge, so the first button added sits
             // rightmost: close, then maximize, then minimize.
-            right = 0;
             var closeButton = new ToolButton("\uE8BB", "");
             closeButton.Danger = true;
             closeButton.Square = true;
