@@ -7,7 +7,7 @@ namespace TalleTro.Launcher.Tests
 {
     public class SettingsTests
     {
-        private static readonly string File = Path.Combine(AppConfig.DataDir, "config.ini");
+        internal static readonly string ConfigFile = Path.Combine(AppConfig.DataDir, "config.ini");
 
         // Reads the settings file again, as the next start does.
         internal static void Restart() { typeof(AppConfig).TypeInitializer.Invoke(null, null); }
@@ -16,7 +16,7 @@ namespace TalleTro.Launcher.Tests
         public void SettingsComeBackAtTheNextStartAndBadValuesKeepTheDefault()
         {
             Directory.CreateDirectory(AppConfig.DataDir);
-            System.IO.File.WriteAllLines(File, new[] { "WindowWidth=1300", "Zoom=muito", "ConfirmExit=False", "lixo" });
+            File.WriteAllLines(ConfigFile, new[] { "WindowWidth=1300", "Zoom=muito", "ConfirmExit=False", "lixo" });
             Restart();
             Assert.Equal(1300, AppConfig.WindowWidth);
             Assert.Equal(100, AppConfig.Zoom);
@@ -28,7 +28,7 @@ namespace TalleTro.Launcher.Tests
             Restart();
             Assert.Equal(130, AppConfig.Zoom);
             Assert.True(AppConfig.StartMaximized);
-            System.IO.File.Delete(File);
+            File.Delete(ConfigFile);
             Restart();
         }
 
@@ -59,7 +59,7 @@ namespace TalleTro.Launcher.Tests
             var form = Answer("Limpar cache e reiniciar", null);
             Assert.Equal(DialogResult.OK, form.DialogResult);
             Assert.True(form.ClearCacheRequested);
-            System.IO.File.Delete(File);
+            File.Delete(ConfigFile);
             Restart();
         }
     }

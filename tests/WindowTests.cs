@@ -104,7 +104,7 @@ namespace TalleTro.Launcher.Tests
             SettingsTests.Restart();
             Assert.Equal(1100, AppConfig.WindowWidth);
             Assert.Equal(700, AppConfig.WindowHeight);
-            File.Delete(Path.Combine(AppConfig.DataDir, "config.ini"));
+            File.Delete(SettingsTests.ConfigFile);
             SettingsTests.Restart();
         }
 
